@@ -80,6 +80,13 @@ public class ConfigLoader
             yield return DoFetch();
             Logger.DebugCh("cms", "CMS Fetch Complete");
       
+            // Bytes that passed the checksum are dropped when checkShouldAccept answers false.
+            if (pendingCMS != null && checkShouldAccept != null && !checkShouldAccept(this))
+            {
+                Logger.DebugCh("cms", "CMS Not Accepted", _configHandle.Name);
+                pendingCMS = null;
+            }
+
             if (pendingCMS != null)
             {
                 try
