@@ -22,26 +22,20 @@ public class ErrorTests
         }
     }
 
-    [Fact]
-    public void PatchGivingOtherBytesFailsTheChecksumThenDownloadsInFull()
+    /// <summary>
+    /// A patch that gives other bytes than the server's checksum (60101), or that does not apply
+    /// (60103), falls back to the full download.
+    /// </summary>
+    [Theory]
+    [InlineData("prices.txt", "gems_small=1.99\n", 60101)]
+    [InlineData("prices.bsdiff", "BSDIFF40 but not a patch", 60103)]
+    public void FailedPatchFallsBackToTheFullDownload(string file, string text, int code)
     {
-        using (var h = new Harness(data => File.WriteAllText(Path.Combine(data, "prices.txt"), "gems_small=1.99\n")))
+        using (var h = new Harness(data => File.WriteAllText(Path.Combine(data, file), text)))
         {
             var prices = h.Handle("prices", "prices-1.txt");
             h.Fetch(new[] { prices });
-            Assert.Equal(60101, h.Errors.Single().Code);
-            Assert.Equal(File.ReadAllBytes(Path.Combine(h.Data, "prices.txt")), prices.DataBytes());
-        }
-    }
-
-    [Fact]
-    public void BrokenPatchFailsThenDownloadsInFull()
-    {
-        using (var h = new Harness(data => File.WriteAllText(Path.Combine(data, "prices.bsdiff"), "BSDIFF40 but not a patch")))
-        {
-            var prices = h.Handle("prices", "prices-1.txt");
-            h.Fetch(new[] { prices });
-            Assert.Equal(60103, h.Errors.Single().Code);
+            Assert.Equal(code, h.Errors.Single().Code);
             Assert.Equal(File.ReadAllBytes(Path.Combine(h.Data, "prices.txt")), prices.DataBytes());
         }
     }

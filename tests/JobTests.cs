@@ -33,9 +33,12 @@ public class JobTests
             Assert.Equal(1234, h.Server.LastMetaInfoRequest.playerRegistrationDate);
             Assert.False(h.Server.LastMetaInfoRequest.isNewUser.value);
 
-            // Version and checksum now match the server's: nothing is fetched again.
+            // Version and checksum now match the server's: nothing is fetched again. An unset
+            // IsNewPlayer leaves the flag off.
+            h.Manager.IsNewPlayer = null;
             h.Fetch(handles);
             Assert.Equal(2, h.Ready.Count);
+            Assert.Null(h.Server.LastMetaInfoRequest.isNewUser);
         }
     }
 
@@ -149,7 +152,7 @@ public class JobTests
     [InlineData("1.2+", "")]
     public void AllocationsAreReadFromAVersion(string version, string expected)
     {
-        var allocations = new CMSABTesting(null).GetAllocations(version);
+        var allocations = new CMSManager(new CMSService()).ABTesting.GetAllocations(version);
         Assert.Equal(expected, string.Join(";", allocations.Select(a => a.abTestId + "=" + a.variantId)));
     }
 }

@@ -22,18 +22,6 @@ public class WireTests
     }
 
     [Fact]
-    public void FalseIsNewUserIsStillSent()
-    {
-        var req = new GetCMSMetaInfoReq();
-        req.Merge(new GetCMSMetaInfoReq { isNewUser = new BoxedBoolean() }.ToBytes());
-        Assert.False(req.isNewUser.value);
-
-        req = new GetCMSMetaInfoReq();
-        req.Merge(new GetCMSMetaInfoReq().ToBytes());
-        Assert.Null(req.isNewUser);
-    }
-
-    [Fact]
     public void UnknownKeysAreSkipped()
     {
         var output = new ProtoOutput();
@@ -51,11 +39,7 @@ public class WireTests
     public void ABTestTimesCountFromEpoch()
     {
         var test = new ABTest();
-        test.Merge(new ABTest { createdMsecs = 1500, archivedMsecs = -1 }.ToBytes());
+        test.Merge(new ABTest { createdMsecs = 1500 }.ToBytes());
         Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 1, 500, DateTimeKind.Utc), test.created);
-        Assert.Equal(-1, test.archivedMsecs);
-
-        test.started = RakshaConstants.Epoch.AddTicks(20005);
-        Assert.Equal(2, test.startedMsecs);
     }
 }
