@@ -158,8 +158,9 @@ public class CMSServer : IDisposable
 	/// </summary>
 	private CMSMetaInfo MetaInfo(Content content, GetCMSMetaInfoReq req)
 	{
-		bool patch = content.patch != null
-			&& req.clientCmsMetaInfos.Any(client => client.type == content.type && client.checksum == Checksum(content.patchFrom));
+		string patchFrom = content.patch == null ? null : Checksum(content.patchFrom);
+		bool patch = patchFrom != null
+			&& req.clientCmsMetaInfos.Any(client => client.type == content.type && client.checksum == patchFrom);
 		return new CMSMetaInfo
 		{
 			type = content.type,
