@@ -15,7 +15,8 @@ public class CMSABTesting
     }
 
     /// <summary>
-    /// Parent must be a MonoBehaviour to run the coroutine; the cast throws otherwise.
+    /// Parent must be a MonoBehaviour to run the coroutine; the cast throws otherwise. The callback
+    /// gets null when the server gives no answer.
     /// </summary>
     public void GetTestsForQA(System.Action<ABTestsInfo> callback)
     {
@@ -36,6 +37,11 @@ public class CMSABTesting
         }
 
         yield return cmsManager.cmsService.ExecuteCoroutine(getAbTestsCommand);
+        if (getAbTestsCommand.response == null)
+        {
+            callback(null);
+            yield break;
+        }
         List<ABTest> abTests = getAbTestsCommand.response.abTests.Where(test => test.state == ABTestState.ABTestRunning).ToList();
         // Only running tests are offered. IsNewPlayer, when set, overrides the server's newUser
         // flag.

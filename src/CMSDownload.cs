@@ -47,6 +47,10 @@ public class CMSDownload
 
             currentDownload = new WWW(Url);
             yield return currentDownload;
+            if (Result != null)
+            {   //the earlier attempt's response is replaced
+                Result.Dispose();
+            }
             Result = currentDownload;
 
             // A network error clears Result. When only Bytes is null, Result keeps the last
@@ -55,6 +59,7 @@ public class CMSDownload
             {
                 Result = null;
                 Logger.DebugCh(CMSManager.LOG_CH, "download failed", Url, currentDownload.error);
+                currentDownload.Dispose();
             }
             else if (Bytes == null)
             {

@@ -39,7 +39,7 @@ namespace UnityEngine
 	/// A GET, or a POST when a body is given. error is set on a failed request or an HTTP error
 	/// status.
 	/// </summary>
-	public class WWW : CustomYieldInstruction
+	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		private static readonly HttpClient client = new HttpClient();
 		private readonly Task task;
@@ -73,6 +73,14 @@ namespace UnityEngine
 		public byte[] bytes { get; private set; }
 		public string error { get; private set; }
 		public override bool keepWaiting { get { return !task.IsCompleted; } }
+
+		/// <summary>
+		/// Releases the response's bytes.
+		/// </summary>
+		public void Dispose()
+		{
+			bytes = null;
+		}
 	}
 
 	/// <summary>

@@ -129,6 +129,15 @@ public class JobTests
             h.Manager.IsNewPlayer = () => false;
             Assert.False(GetTestsForQA(h).IsNewUser);
         }
+
+        // With no answer from the server, the callback still comes, with null.
+        using (var h = new Harness(serverUrl: "http://127.0.0.1:" + Harness.FreePort()))
+        {
+            bool answered = false;
+            h.Manager.ABTesting.GetTestsForQA(result => answered = result == null);
+            MonoBehaviour.RunFrames();
+            Assert.True(answered);
+        }
     }
 
     [Fact]
