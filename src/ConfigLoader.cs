@@ -107,9 +107,9 @@ public class ConfigLoader
                 }
                 catch (Exception e)
                 {
-                    // A failure in save, the callback or apply is reported as 60104 and does not
-                    // end the coroutine.
-                    HandleError(new CMSError(60104, _configHandle.Name + " " + e.Message));
+                    // A failure in save, the callback or apply is reported as UnhandledException and
+                    // does not end the coroutine.
+                    HandleError(new CMSError(CMSManager.ErrorCodes.UnhandledException, _configHandle.Name + " " + e.Message));
                 }
             }
             
@@ -150,7 +150,7 @@ public class ConfigLoader
             // so the full download runs.
             if (configBytes == null || configBytes.Length == 0)
             {
-                Logger.WarnCh("cms", 60103, "No existing config bytes cannot patch");
+                Logger.WarnCh("cms", CMSManager.ErrorCodes.PatchFailed, "No existing config bytes cannot patch");
                 yield break;
             }
         }
@@ -162,13 +162,13 @@ public class ConfigLoader
 
         if (bytes == null)
         {
-            HandleError(new CMSError(60100, "No bytes downloaded " + _configHandle.Name + " " + download.Url));
+            HandleError(new CMSError(CMSManager.ErrorCodes.DownloadFailed, "No bytes downloaded " + _configHandle.Name + " " + download.Url));
             yield break;
         }
 
         if (patch)
         {
-            // On failure BinaryPatch has already reported 60103, so here it only returns.
+            // On failure BinaryPatch has already reported PatchFailed, so here it only returns.
             bytes = BinaryPatch(configBytes, bytes);
 
             if (bytes == null)
@@ -183,7 +183,7 @@ public class ConfigLoader
         // here.
         if (downloadedHash != ServerInfo.checksum)
         {
-            HandleError(new CMSError(60101, "Checksum invalid " + _configHandle.Name + " " + downloadedHash + "Expecting " + ServerInfo.checksum + " patching " + patch));
+            HandleError(new CMSError(CMSManager.ErrorCodes.CheckSumFailed, "Checksum invalid " + _configHandle.Name + " " + downloadedHash + "Expecting " + ServerInfo.checksum + " patching " + patch));
             yield break;
         }
 
@@ -212,7 +212,7 @@ public class ConfigLoader
                 }
                 catch (Exception e)
                 {
-                    HandleError(new CMSError(60103, "Patch failed " + _configHandle.Name + " " + e.Message));
+                    HandleError(new CMSError(CMSManager.ErrorCodes.PatchFailed, "Patch failed " + _configHandle.Name + " " + e.Message));
                     return null;
                 }
         
@@ -240,7 +240,7 @@ public class ConfigLoader
             // computes a different checksum is caught.
             if (_configHandle.Checksum != ServerInfo.checksum)
             {
-                HandleError(new CMSError(60101, "Checksum post apply not correct " + _configHandle.Name));
+                HandleError(new CMSError(CMSManager.ErrorCodes.CheckSumFailed, "Checksum post apply not correct " + _configHandle.Name));
             }
             else
             {
