@@ -59,8 +59,7 @@ public class CMSABTesting
         int i = version.IndexOf('+');
         if (i != -1 && i + 1 < version.Length)
         {
-            string v = version.Substring(i + 1);
-            string[] variants = v.Split(';');
+            string[] variants = version.Substring(i + 1).Split(';');
             return variants
                 .Where(variantPart => variantPart.Length > 0)
                 .Select(variantPart => variantPart.Split('='))
